@@ -43,11 +43,7 @@ public static class Engine
     {
         clock += FrameTime;
         Time.deltaTime = FrameTime;
-        foreach (MonoBehaviour script in Live<MonoBehaviour>().Where(s => !s.started).ToList())
-        {
-            script.started = true;
-            script.Send("Start");
-        }
+        StartScripts();
         Physics.Simulate(FrameTime);
         foreach (MonoBehaviour script in Live<MonoBehaviour>().Where(s => s.started).ToList())
         {
@@ -74,6 +70,17 @@ public static class Engine
         levelStart = clock;
         activeScene = index;
         _scenes[index]();
+        StartScripts();
+    }
+
+    // Start runs once, before a script's first Update.
+    static void StartScripts()
+    {
+        foreach (MonoBehaviour script in Live<MonoBehaviour>().Where(s => !s.started).ToList())
+        {
+            script.started = true;
+            script.Send("Start");
+        }
     }
 
     // The components of the active objects in the scene.

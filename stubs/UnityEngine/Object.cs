@@ -83,7 +83,7 @@ public class GameObject : Object
     internal readonly List<Component> components = new();
     public string tag = "Untagged";
     public int layer;
-    internal bool activeSelf = true;
+    public bool activeSelf { get; private set; } = true;
 
     public GameObject(string name)
     {
@@ -93,7 +93,7 @@ public class GameObject : Object
     }
 
     public Transform transform => (Transform)components[0];
-    internal bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+    public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 

@@ -151,6 +151,11 @@ public class GameTests
         Run(0.5f);
         Assert.Equal(60f, Get<float>(zombie, "_health"));
         Assert.Empty(Thrown());
+
+        Hold("Mouse Y", 30, Engine.FrameTime);
+        Press("Fire1");
+        Run(0.04f);
+        Assert.True(Thrown().Single().GetComponent<Rigidbody>().velocity.y > 15, "thrown at the sky");
     }
 
     [Fact]

@@ -74,9 +74,9 @@ public struct Vector2
 
 public struct Quaternion
 {
-    public float x, y, z, w;
+    internal float x, y, z, w;
 
-    public Quaternion(float x, float y, float z, float w)
+    internal Quaternion(float x, float y, float z, float w)
     {
         this.x = x;
         this.y = y;
@@ -121,17 +121,9 @@ public struct Quaternion
 
 public struct Color
 {
-    public float r, g, b, a;
+    internal float r, g, b, a;
 
-    public Color(float r, float g, float b, float a)
-    {
-        this.r = r;
-        this.g = g;
-        this.b = b;
-        this.a = a;
-    }
-
-    public static Color red => new(1, 0, 0, 1);
+    public static Color red => new() { r = 1, a = 1 };
 }
 
 public static class Mathf

@@ -65,7 +65,8 @@ public class BoxCollider : Collider
 
 public class CapsuleCollider : Collider
 {
-    public float radius = 0.5f, height = 2f;
+    public float radius = 0.5f;
+    internal float height = 2f;
     internal override Vector3 Size => new(radius * 2, height, radius * 2);
 }
 

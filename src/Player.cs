@@ -147,10 +147,11 @@ public class Player : MonoBehaviour
                 StartCoroutine(MeleeAttackWindupAndSwing());
 
             } else {
-                // This checks _ammo1 whatever slot is equipped. No shown code decreases either
-                // ammo count.
-                if(_ammo1 > 0 && GetActiveAmmoPrefab() != null) {
+                // The equipped slot's count gates the throw, and each throw uses one.
+                int ammo = _equippedSlotNumber == 1 ? _ammo1 : _ammo2;
+                if(ammo > 0 && GetActiveAmmoPrefab() != null) {
                     RangedAttack();
+                    SetAmmoType(GetActiveAmmoPrefab(), ammo - 1);
                 }
             }
 

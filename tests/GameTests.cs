@@ -156,6 +156,12 @@ public class GameTests
         Press("Fire1");
         Run(0.04f);
         Assert.True(Thrown().Single().GetComponent<Rigidbody>().velocity.y > 15, "thrown at the sky");
+
+        Set(player, "_ammo1", 0);
+        Set(player, "_ammo2", 1);
+        Press("Fire1");
+        Press("Fire1");
+        Assert.Equal(2, Thrown().Count);
     }
 
     [Fact]

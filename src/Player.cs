@@ -285,8 +285,6 @@ public class Player : MonoBehaviour
     }
 
     bool IsGrounded() {
-        float distanceToGround = _collider.bounds.extents.y;
-        
         return Physics.CheckCapsule(_collider.bounds.center, new Vector3(_collider.bounds.center.x, _collider.bounds.min.y - 0.1f, _collider.bounds.center.z), 0.18f, LayerMask.GetMask("Terrain"));
     }
 

@@ -104,7 +104,6 @@ public class Projectile : MonoBehaviour
             case "Enemy":
 
                 Enemy enemy = enemyObject.GetComponent<Enemy>();
-                float velocity = _rb.velocity.magnitude;
 
                 // Damage is always _baseDamage. The impact speed has no effect on it.
                 enemy.TakeDamage(_baseDamage);
@@ -136,8 +135,6 @@ public class Projectile : MonoBehaviour
 
     bool IsGrounded() {
         if(_collider == null) return false;
-        float distanceToGround = _collider.bounds.extents.y;
-        
         return Physics.CheckCapsule(_collider.bounds.center, new Vector3(_collider.bounds.center.x, _collider.bounds.min.y - 0.1f, _collider.bounds.center.z), 0.18f, LayerMask.GetMask("Terrain"));
     }
 

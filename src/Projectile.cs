@@ -117,15 +117,15 @@ public class Projectile : MonoBehaviour
 
                     // World pose is saved before reparenting and restored after, so the stuck
                     // projectile stays exactly where it hit.
-                    Vector3 localPosition = transform.position;
-                    Quaternion localRotation = transform.rotation;
+                    Vector3 worldPosition = transform.position;
+                    Quaternion worldRotation = transform.rotation;
                     transform.parent = enemyObject.transform;
                     // Removing the collider and body stops further hits and keeps the projectile
                     // from pushing the enemy. It is destroyed together with the enemy.
                     Destroy(GetComponent<Collider>());
                     Destroy(_rb);
-                    transform.position = localPosition;
-                    transform.rotation = localRotation;
+                    transform.position = worldPosition;
+                    transform.rotation = worldRotation;
                    
                 }
 

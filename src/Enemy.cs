@@ -95,18 +95,18 @@ public class Enemy : MonoBehaviour
         Vector3 targetDir = player.transform.position - transform.position;
         // The vertical part is dropped so the zombie turns only around Y and never tilts toward a
         // player who is higher or lower.
-        Vector3 currDir = Vector3.Normalize(new Vector3(targetDir.x, 0, targetDir.z));
+        Vector3 flatTargetDir = Vector3.Normalize(new Vector3(targetDir.x, 0, targetDir.z));
         float step = _turnSpeed * Time.deltaTime;
-        Vector3 newDir = Vector3.RotateTowards(transform.forward, currDir, step, 0f).normalized;
+        Vector3 newDir = Vector3.RotateTowards(transform.forward, flatTargetDir, step, 0f).normalized;
         
         Debug.DrawRay(transform.position, newDir, Color.red);
 
-        RaycastHit _hit;
+        RaycastHit hit;
 
-        if(Physics.Raycast(transform.position, newDir, out _hit)) {
+        if(Physics.Raycast(transform.position, newDir, out hit)) {
             
             // When the ray hits nothing the bool keeps its last value.
-            _anim.SetBool("playerInSights", _hit.transform == player.transform);
+            _anim.SetBool("playerInSights", hit.transform == player.transform);
         }
         
         transform.rotation = Quaternion.LookRotation(newDir);

@@ -115,11 +115,11 @@ public class Player : MonoBehaviour
 
 
     void HandleMouseLook() {
-        var mouseSensitivity = _sensitivity * new Vector2(Input.GetAxisRaw("Mouse X"), Input.GetAxisRaw("Mouse Y"));
+        var mouseDelta = _sensitivity * new Vector2(Input.GetAxisRaw("Mouse X"), Input.GetAxisRaw("Mouse Y"));
 
         _mouseLook = new Vector2(
-            _mouseLook.x + mouseSensitivity.x, 
-            Mathf.Clamp(_mouseLook.y + mouseSensitivity.y, -90f, 90f)
+            _mouseLook.x + mouseDelta.x, 
+            Mathf.Clamp(_mouseLook.y + mouseDelta.y, -90f, 90f)
         );
 
         // Pitch goes only on the camera and yaw only on the body, so movement stays level.
